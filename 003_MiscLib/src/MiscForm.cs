@@ -53,7 +53,7 @@ namespace MiscLib
         }
     }
 
-    public class MiscForm
+    public static class MiscForm
     {
 
         #region "Name of special folders"
@@ -104,7 +104,7 @@ namespace MiscLib
         [DllImport("shell32")]
         private static extern void ILFree(IntPtr pidl);
 
-        public static string SmartPathName(string path)
+        public static string SmartPathName(this string path)
         {
             if (path == null) return null;
 
