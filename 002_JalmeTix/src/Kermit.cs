@@ -507,6 +507,8 @@ namespace JalmeTix
 		private void KermitProcessF()
 		{
 			this.kermit.retries = 0;
+			// Until this file is opened, an abort must not delete an earlier file at Close.
+			this.fsKermitUpload = null;
 			// seq is set before kersend so the ACK carries the F packet's number.
 			this.kermit.seq = this.kermit.aseq;
 

@@ -160,7 +160,7 @@ namespace JalmeTix
             this.fancyProgressBar1.TabIndex = 8;
             this.fancyProgressBar1.TextMode = FancyControls.FancyProgressBar.ProgressBarTextMode.None;
             this.fancyProgressBar1.Value = 0.5F;
-            this.fancyProgressBar1.ViewMode = FancyControls.FancyProgressBar.ProgressBarViewMode.Gradient;
+            this.fancyProgressBar1.ViewMode = FancyControls.FancyProgressBar.ProgressBarViewMode.Normal;
             this.fancyProgressBar1.Visible = false;
             this.fancyProgressBar1.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.fancyProgressBar1_KeyPress);
             // 

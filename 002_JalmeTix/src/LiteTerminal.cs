@@ -198,7 +198,7 @@ namespace JalmeTix
             InitializeComponent();
 
             fancyProgressBar1.Font = new Font("Microsoft Sans Serif", 10, FontStyle.Regular);
-            fancyProgressBar1.TextMode = FancyControls.FancyProgressBar.ProgressBarTextMode.Numeric;
+            fancyProgressBar1.TextMode = FancyControls.FancyProgressBar.ProgressBarTextMode.Percent;
 
             serialPortHelper = new SerialPortHelper(spCommPort);
 

@@ -1,0 +1,174 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using JalmeTix;
+using Xunit;
+
+namespace Tests
+{
+    public class LiteTerminalTests
+    {
+        static void Raise(Control c, string name, EventArgs e)
+        {
+            typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(c, new object[] { e });
+        }
+
+        static void Click(Rig rig, ToolStripItem item)
+        {
+            Ui.Run(() => item.PerformClick());
+        }
+
+        static ToolStripItem MenuItem(Rig rig, string name)
+        {
+            return (ToolStripItem)rig.Get(name);
+        }
+
+        [Fact]
+        public void ShowsWhatTheDeviceSends()
+        {
+            using (Rig rig = new Rig().Open())
+            {
+                rig.Send("Hello\x82\r\nabcd\bX\r\n12345\rAB\r\n");
+                Ui.WaitFor(() => (int)Ui.Field(rig.Terminal, "TerminalRow") == 3, "three lines");
+                Assert.Equal("Hello\u00e9", rig.Line(0));
+                Assert.Equal("abcX", rig.Line(1));
+                Assert.Equal("AB345", rig.Line(2));
+
+                rig.Send("\x1b[1;1HZ");
+                Ui.WaitFor(() => rig.Line(0) == "Zello\u00e9", "home");
+                rig.Send("\x1b[2J");
+                Ui.WaitFor(() => rig.Line(0) == "" && rig.Line(1) == "", "clear");
+
+                for (int i = 0; i < 140; i++)
+                    rig.Send("line " + i + "\r\n");
+                Ui.WaitFor(() => (int)Ui.Field(rig.Terminal, "RowsInBuffer") == 128, "ring full");
+                int row = (int)rig.Get("TerminalRow");
+                Assert.Equal("line 139", rig.Line((row + 127) % 128));
+                Assert.Equal("line 13", rig.Line((int)rig.Get("TerminalFirstRow")));
+                Assert.True((int)rig.Get("RowsInBuffer") > (int)rig.Get("TerminalScreenRows"));
+                Ui.Run(() => rig.Form.Refresh());
+            }
+        }
+
+        [Fact]
+        public void KeysAndMenuCommandsGoToTheDevice()
+        {
+            using (Rig rig = new Rig().Open())
+            {
+                Ui.Run(() => Raise(rig.Terminal, "OnKeyPress", new KeyPressEventArgs('a')));
+                Ui.Run(() =>
+                {
+                    object[] args = { new Message(), Keys.Enter };
+                    Assert.True((bool)Ui.Call(rig.Terminal, "ProcessCmdKey", args));
+                });
+                Click(rig, MenuItem(rig, "toolStripMenuItemTypeMenu"));
+                Click(rig, MenuItem(rig, "toolStripMenuItemTypeEsc"));
+                Assert.Equal("a\r menu\r\x1b", rig.Receive(9));
+            }
+        }
+
+        static void ClickHotSpot(Rig rig, char key)
+        {
+            Control panel = (Control)rig.Get("dbpnlPlaceHolder");
+            LiteTerminal.HotSpot spot = default(LiteTerminal.HotSpot);
+            Ui.WaitFor(() =>
+            {
+                LiteTerminal.HotSpot[] spots = (LiteTerminal.HotSpot[])Ui.Field(rig.Terminal, "hotSpots");
+                int n = (int)Ui.Field(rig.Terminal, "numHotSpots");
+                spot = spots.Take(n).FirstOrDefault(s => s.key == key);
+                return spot.key == key;
+            }, "hot spot " + key);
+            int x = (spot.XLow + spot.XHigh) / 2, y = (spot.YLow + spot.YHigh) / 2;
+            Ui.Run(() =>
+            {
+                Raise(panel, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
+                Raise(panel, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+                Raise(panel, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            });
+        }
+
+        [Fact]
+        public void MenuLinesAndPromptsBecomeHotSpots()
+        {
+            using (Rig rig = new Rig().Open())
+            {
+                rig.Send("1-Load  2-Save  x-no\r\n0 for previous menu");
+                ClickHotSpot(rig, '2');
+                Assert.Equal("2", rig.Receive(1));
+                ClickHotSpot(rig, '0');
+                Assert.Equal("0", rig.Receive(1));
+                Assert.DoesNotContain(((LiteTerminal.HotSpot[])rig.Get("hotSpots")).Take((int)rig.Get("numHotSpots")), s => s.key == 'x');
+
+                rig.Send("\r\nPress any key to continue.");
+                ClickHotSpot(rig, '0');
+                Assert.Equal("0", rig.Receive(1));
+
+                rig.Send("\r\nOverwrite (Y/N)?");
+                ClickHotSpot(rig, 'N');
+                ClickHotSpot(rig, 'Y');
+                Assert.Equal("NY", rig.Receive(2));
+            }
+        }
+
+        [Fact]
+        public void EraseTextAndTextSizeLimits()
+        {
+            using (Rig rig = new Rig().Open())
+            {
+                rig.Send("one\r\ntwo");
+                Ui.WaitFor(() => rig.Line(1) == "two", "text");
+                Click(rig, MenuItem(rig, "toolStripMenuItemClearText"));
+                Assert.Equal(0, (int)rig.Get("TerminalRow"));
+                Assert.Equal("", rig.Line(0));
+
+                ToolStripItem plus = MenuItem(rig, "toolStripMenuItemTextSizePlus");
+                ToolStripItem minus = MenuItem(rig, "toolStripMenuItemTextSizeMinus");
+                Ui.Run(() => rig.Terminal.SetFontSize(35));
+                Click(rig, plus);
+                Click(rig, plus);
+                Assert.Equal(36, (int)rig.Get("intTextFont"));
+                Assert.False(Ui.Run(() => plus.Enabled));
+                Ui.Run(() => rig.Terminal.SetFontSize(9));
+                Click(rig, minus);
+                Click(rig, minus);
+                Assert.Equal(8, (int)rig.Get("intTextFont"));
+                Assert.False(Ui.Run(() => minus.Enabled));
+                Assert.True(Ui.Run(() => plus.Enabled));
+            }
+        }
+
+        [Fact]
+        public void PortCommandsAndAMissingPort()
+        {
+            using (Rig rig = new Rig())
+            {
+                Ui.Post(() => rig.Terminal.Open("/tmp/jalmetix-no-such-port", 9600, 10, null, null, e => rig.OpenError = e));
+                Assert.Equal("/tmp/jalmetix-no-such-port not available.", Rig.Answer("OK"));
+                Ui.WaitFor(() => rig.OpenError == true, "open callback");
+
+                bool? setError = null;
+                Ui.Run(() => rig.Terminal.SetCommPort(rig.Port, e => setError = e));
+                Assert.False(setError);
+                rig.Open();
+                System.IO.Ports.SerialPort port = (System.IO.Ports.SerialPort)rig.Get("spCommPort");
+                Ui.Run(() => rig.Terminal.SetBaudRate(19200));
+                Ui.WaitFor(() => port.IsOpen && port.BaudRate == 19200, "reopened at 19200");
+
+                string oldPort = rig.Port;
+                rig.StartDevice();
+                Ui.Run(() => rig.Terminal.SetCommPort(rig.Port, e => setError = e));
+                Ui.WaitFor(() => port.IsOpen && port.PortName == rig.Port, "reopened on the new port");
+                rig.Send("new port");
+                Ui.WaitFor(() => rig.Line(0) == "new port", "text on the new port");
+
+                bool closed = false;
+                Ui.Run(() => rig.Terminal.Close(() => closed = true));
+                Ui.WaitFor(() => closed && !port.IsOpen, "closed");
+                Assert.True(Ui.Run(() => rig.Terminal.ShutDownBusy()));
+                Assert.False(Ui.Run(() => rig.Terminal.ShutDownBusy()));
+            }
+        }
+    }
+}
