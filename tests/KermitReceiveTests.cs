@@ -59,12 +59,13 @@ namespace Tests
                 rig.Send("size [$B:3000] bytes\r\n");
                 Assert.Equal(0, rig.SendFile(Path.Combine(source, "fw.bin")));
                 Assert.Equal(data, File.ReadAllBytes(Path.Combine(folder, "fw.bin")));
+                Ui.WaitFor(() => !popup.Visible, "status closed");
                 Assert.True(shown);
                 Assert.Equal(1.0f, progress);
                 string name = Path.GetFileName(folder);
-                Assert.Contains(statuses, s => s.StartsWith("Uploading to:\r\nDocuments" + Path.DirectorySeparatorChar + name + "\\fw.bin"));
-                Assert.Contains(statuses, s => s.EndsWith("Transfer complete."));
-                Ui.WaitFor(() => !popup.Visible, "status closed");
+                string[] seen = Ui.Run(() => statuses.ToArray());
+                Assert.Contains(seen, s => s.StartsWith("Uploading to:\r\nDocuments" + Path.DirectorySeparatorChar + name + "\\fw.bin"));
+                Assert.Contains(seen, s => s.EndsWith("Transfer complete."));
             }
         }
 

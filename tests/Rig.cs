@@ -105,17 +105,23 @@ namespace Tests
             return gkermit.ExitCode;
         }
 
-        /// <summary>Waits for a message box, presses the button and returns the message.</summary>
+        /// <summary>Presses the button of the message box once it shows; returns its message.</summary>
         public static string Answer(string button)
         {
-            Form box = null;
-            Ui.WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")) != null, "message box");
-            return Ui.Run(() =>
+            string text = null;
+            Ui.WaitFor(() =>
             {
-                string text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
-                box.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
-                return text;
-            });
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+                if (box == null)
+                    return text != null;
+                if (box.Visible)
+                {
+                    text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                    box.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+                }
+                return false;
+            }, "message box answered");
+            return text;
         }
 
         void Stop()
@@ -127,11 +133,10 @@ namespace Tests
 
         public void Dispose()
         {
-            Ui.Run(() =>
-            {
-                Terminal.Close(delegate { });
-                Form.Dispose();
-            });
+            SerialPort port = (SerialPort)Get("spCommPort");
+            Ui.Run(() => Terminal.Close(delegate { }));
+            Ui.WaitFor(() => !port.IsOpen, "port closed");
+            Ui.Run(() => Form.Dispose());
             Stop();
         }
     }
