@@ -37,12 +37,19 @@ namespace Tests
         [Fact]
         public void FancyButtonPaintsRoundedWithHoverAndPressedColours()
         {
+            Form form = null;
+            FancyButton button = Ui.Run(() =>
+            {
+                form = new Form();
+                FancyButton b = new FancyButton();
+                b.BtnText = "Load";
+                form.Controls.Add(b);
+                form.Show();
+                return b;
+            });
+            Ui.WaitFor(() => button.Region != null, "painted");
             Ui.Run(() =>
             {
-                FancyButton button = new FancyButton();
-                button.BtnText = "Load";
-                Paint(button).Dispose();
-                Assert.NotNull(button.Region);
                 using (Bitmap bmp = new Bitmap(1, 1))
                 using (Graphics g = Graphics.FromImage(bmp))
                 {
@@ -59,6 +66,7 @@ namespace Tests
                 Assert.Equal(Color.FromArgb(255, 70, 119, 207), button.BackColor);
                 Raise(button, "OnMouseLeave", EventArgs.Empty);
                 Assert.Equal(Color.CornflowerBlue, button.BackColor);
+                form.Dispose();
             });
         }
 
