@@ -69,24 +69,25 @@ namespace Tests
             }
         }
 
-        static void ClickHotSpot(Rig rig, char key)
+        /// <summary>Repaints, then clicks the hot spot that sends the key, once the line is shown.</summary>
+        static void ClickHotSpot(Rig rig, char key, string cursorLine)
         {
             Control panel = (Control)rig.Get("dbpnlPlaceHolder");
-            LiteTerminal.HotSpot spot = default(LiteTerminal.HotSpot);
             Ui.WaitFor(() =>
             {
+                if (rig.Line((int)Ui.Field(rig.Terminal, "TerminalRow")) != cursorLine)
+                    return false;
+                panel.Refresh();
                 LiteTerminal.HotSpot[] spots = (LiteTerminal.HotSpot[])Ui.Field(rig.Terminal, "hotSpots");
-                int n = (int)Ui.Field(rig.Terminal, "numHotSpots");
-                spot = spots.Take(n).FirstOrDefault(s => s.key == key);
-                return spot.key == key;
-            }, "hot spot " + key);
-            int x = (spot.XLow + spot.XHigh) / 2, y = (spot.YLow + spot.YHigh) / 2;
-            Ui.Run(() =>
-            {
+                LiteTerminal.HotSpot spot = spots.Take((int)Ui.Field(rig.Terminal, "numHotSpots")).FirstOrDefault(s => s.key == key);
+                if (spot.key != key)
+                    return false;
+                int x = (spot.XLow + spot.XHigh) / 2, y = (spot.YLow + spot.YHigh) / 2;
                 Raise(panel, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
                 Raise(panel, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
                 Raise(panel, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-            });
+                return true;
+            }, "hot spot " + key);
         }
 
         [Fact]
@@ -95,19 +96,19 @@ namespace Tests
             using (Rig rig = new Rig().Open())
             {
                 rig.Send("1-Load  2-Save  x-no\r\n0 for previous menu");
-                ClickHotSpot(rig, '2');
+                ClickHotSpot(rig, '2', "0 for previous menu");
                 Assert.Equal("2", rig.Receive(1));
-                ClickHotSpot(rig, '0');
+                ClickHotSpot(rig, '0', "0 for previous menu");
                 Assert.Equal("0", rig.Receive(1));
                 Assert.DoesNotContain(((LiteTerminal.HotSpot[])rig.Get("hotSpots")).Take((int)rig.Get("numHotSpots")), s => s.key == 'x');
 
                 rig.Send("\r\nPress any key to continue.");
-                ClickHotSpot(rig, '0');
+                ClickHotSpot(rig, '0', "Press any key to continue.");
                 Assert.Equal("0", rig.Receive(1));
 
                 rig.Send("\r\nOverwrite (Y/N)?");
-                ClickHotSpot(rig, 'N');
-                ClickHotSpot(rig, 'Y');
+                ClickHotSpot(rig, 'N', "Overwrite (Y/N)?");
+                ClickHotSpot(rig, 'Y', "Overwrite (Y/N)?");
                 Assert.Equal("NY", rig.Receive(2));
             }
         }

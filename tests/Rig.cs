@@ -77,7 +77,8 @@ namespace Tests
             Stopwatch sw = Stopwatch.StartNew();
             while (got.Length < count && sw.ElapsedMilliseconds < 5000)
             {
-                got += Device.ReadExisting();
+                if (Device.BytesToRead > 0)
+                    got += Device.ReadExisting();
                 Thread.Sleep(20);
             }
             return got;
