@@ -22,11 +22,6 @@ namespace Tests
             return bmp;
         }
 
-        static void Raise(Control c, string name, EventArgs e)
-        {
-            c.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(c, new object[] { e });
-        }
-
         [Fact]
         public void ColorShiftClampsEachChannel()
         {
@@ -60,11 +55,11 @@ namespace Tests
                     Assert.False(button.Region.IsVisible(new PointF(button.Width + 0.5f, button.Height + 0.5f), g));
                 }
                 Assert.Equal(Color.CornflowerBlue, button.BackColor);
-                Raise(button, "OnMouseEnter", EventArgs.Empty);
+                Ui.Call(button, "OnMouseEnter", EventArgs.Empty);
                 Assert.Equal(Color.FromArgb(255, 130, 179, 255), button.BackColor);
-                Raise(button, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                Ui.Call(button, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
                 Assert.Equal(Color.FromArgb(255, 70, 119, 207), button.BackColor);
-                Raise(button, "OnMouseLeave", EventArgs.Empty);
+                Ui.Call(button, "OnMouseLeave", EventArgs.Empty);
                 Assert.Equal(Color.CornflowerBlue, button.BackColor);
                 form.Dispose();
             });

@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using JalmeTix;
 using Xunit;
@@ -10,19 +8,9 @@ namespace Tests
 {
     public class LiteTerminalTests
     {
-        static void Raise(Control c, string name, EventArgs e)
+        static void Click(Rig rig, string menuItem)
         {
-            typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(c, new object[] { e });
-        }
-
-        static void Click(Rig rig, ToolStripItem item)
-        {
-            Ui.Run(() => item.PerformClick());
-        }
-
-        static ToolStripItem MenuItem(Rig rig, string name)
-        {
-            return (ToolStripItem)rig.Get(name);
+            Ui.Run(() => ((ToolStripItem)Ui.Field(rig.Terminal, menuItem)).PerformClick());
         }
 
         [Fact]
@@ -57,14 +45,14 @@ namespace Tests
         {
             using (Rig rig = new Rig().Open())
             {
-                Ui.Run(() => Raise(rig.Terminal, "OnKeyPress", new KeyPressEventArgs('a')));
+                Ui.Run(() => Ui.Call(rig.Terminal, "OnKeyPress", new KeyPressEventArgs('a')));
                 Ui.Run(() =>
                 {
                     object[] args = { new Message(), Keys.Enter };
                     Assert.True((bool)Ui.Call(rig.Terminal, "ProcessCmdKey", args));
                 });
-                Click(rig, MenuItem(rig, "toolStripMenuItemTypeMenu"));
-                Click(rig, MenuItem(rig, "toolStripMenuItemTypeEsc"));
+                Click(rig, "toolStripMenuItemTypeMenu");
+                Click(rig, "toolStripMenuItemTypeEsc");
                 Assert.Equal("a\r menu\r\x1b", rig.Receive(9));
             }
         }
@@ -83,9 +71,9 @@ namespace Tests
                 if (spot.key != key)
                     return false;
                 int x = (spot.XLow + spot.XHigh) / 2, y = (spot.YLow + spot.YHigh) / 2;
-                Raise(panel, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
-                Raise(panel, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-                Raise(panel, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+                Ui.Call(panel, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
+                Ui.Call(panel, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+                Ui.Call(panel, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
                 return true;
             }, "hot spot " + key);
         }
@@ -120,20 +108,20 @@ namespace Tests
             {
                 rig.Send("one\r\ntwo");
                 Ui.WaitFor(() => rig.Line(1) == "two", "text");
-                Click(rig, MenuItem(rig, "toolStripMenuItemClearText"));
+                Click(rig, "toolStripMenuItemClearText");
                 Assert.Equal(0, (int)rig.Get("TerminalRow"));
                 Assert.Equal("", rig.Line(0));
 
-                ToolStripItem plus = MenuItem(rig, "toolStripMenuItemTextSizePlus");
-                ToolStripItem minus = MenuItem(rig, "toolStripMenuItemTextSizeMinus");
+                ToolStripItem plus = (ToolStripItem)rig.Get("toolStripMenuItemTextSizePlus");
+                ToolStripItem minus = (ToolStripItem)rig.Get("toolStripMenuItemTextSizeMinus");
                 Ui.Run(() => rig.Terminal.SetFontSize(35));
-                Click(rig, plus);
-                Click(rig, plus);
+                Click(rig, "toolStripMenuItemTextSizePlus");
+                Click(rig, "toolStripMenuItemTextSizePlus");
                 Assert.Equal(36, (int)rig.Get("intTextFont"));
                 Assert.False(Ui.Run(() => plus.Enabled));
                 Ui.Run(() => rig.Terminal.SetFontSize(9));
-                Click(rig, minus);
-                Click(rig, minus);
+                Click(rig, "toolStripMenuItemTextSizeMinus");
+                Click(rig, "toolStripMenuItemTextSizeMinus");
                 Assert.Equal(8, (int)rig.Get("intTextFont"));
                 Assert.False(Ui.Run(() => minus.Enabled));
                 Assert.True(Ui.Run(() => plus.Enabled));

@@ -14,8 +14,6 @@ namespace JalmeTix
     {
         SerialPort port;
 
-        public delegate void Delegate_Close_Callback();
-
         public SerialPortHelper(SerialPort port)
         {
             this.port = port;
@@ -58,7 +56,7 @@ namespace JalmeTix
             }
         }
 
-        public void Close(Delegate_Close_Callback callback)
+        public void Close(LiteTerminal.Delegate_Close_Callback callback)
         {
             Thread closer = new Thread(delegate ()
             {

@@ -8,11 +8,13 @@ namespace MiscLib
         /// </summary>
         public static int intVal(string text)
         {
+            if (text == null)
+                return 0;
             int digits = 0;
-            while (text != null && digits < text.Length && text[digits] >= '0' && text[digits] <= '9')
+            while (digits < text.Length && text[digits] >= '0' && text[digits] <= '9')
                 digits++;
             int value;
-            return int.TryParse(text == null ? "" : text.Substring(0, digits), out value) ? value : 0;
+            return int.TryParse(text.Substring(0, digits), out value) ? value : 0;
         }
     }
 }
