@@ -41,6 +41,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ALineWiderThanTheTerminalWidensIt()
+        {
+            using (Rig rig = new Rig().Open())
+            {
+                Control panel = (Control)rig.Get("dbpnlPlaceHolder");
+                rig.Send(new string('W', 200) + "\r\nafter\r\n");
+                Ui.WaitFor(() => rig.Line(1) == "after", "the line after the wide one");
+                Ui.Run(() => { panel.Refresh(); panel.Refresh(); });
+                Assert.True(Ui.Run(() => panel.Width > rig.Terminal.ClientSize.Width && rig.Terminal.AutoScroll));
+                Assert.Equal(new string('W', 200), rig.Line(0));
+            }
+        }
+
+        [Fact]
         public void KeysAndMenuCommandsGoToTheDevice()
         {
             using (Rig rig = new Rig().Open())

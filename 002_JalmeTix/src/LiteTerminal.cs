@@ -1096,7 +1096,7 @@ namespace JalmeTix
                 // The hot spot list is rebuilt from scratch by the PrintRow calls below on every
                 // full paint.
                 numHotSpots = 0;
-                for (int i = 0; i < numScreenRows; i++)
+                for (int i = 0; i < numScreenRows && bmpTerminalBuffer != null; i++)
                 {
                     ScreenRow = i;
                     PrintRow(bmpTerminalBufferGraphics, currentLine);
@@ -1106,6 +1106,13 @@ namespace JalmeTix
 
                 }
                 DrawCursor(true);
+            }
+
+            // A row that widened the panel disposed the bitmap: the next paint draws it all.
+            if (bmpTerminalBuffer == null)
+            {
+                bmpTerminalBufferGraphics.Dispose();
+                return;
             }
 
             //DrawTerminalBorder
