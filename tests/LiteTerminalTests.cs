@@ -36,7 +36,7 @@ namespace Tests
                 Assert.Equal("line 139", rig.Line((row + 127) % 128));
                 Assert.Equal("line 13", rig.Line((int)rig.Get("TerminalFirstRow")));
                 Assert.True((int)rig.Get("RowsInBuffer") > (int)rig.Get("TerminalScreenRows"));
-                Ui.Run(() => rig.Form.Refresh());
+                Ui.Run(() => ((Control)Ui.Field(rig.Terminal, "dbpnlPlaceHolder")).Refresh());
             }
         }
 
