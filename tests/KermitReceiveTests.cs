@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using FancyControls;
@@ -66,6 +67,18 @@ namespace Tests
                 string[] seen = Ui.Run(() => statuses.ToArray());
                 Assert.Contains(seen, s => s.StartsWith("Uploading to:\r\nDocuments" + Path.DirectorySeparatorChar + name + "\\fw.bin"));
                 Assert.Contains(seen, s => s.EndsWith("Transfer complete."));
+
+                // A repaint of the closed status panel reopens the port; the terminal shows text again.
+                System.IO.Ports.SerialPort port = (System.IO.Ports.SerialPort)rig.Get("spCommPort");
+                Ui.Post(() =>
+                {
+                    using (Bitmap bmp = new Bitmap(1, 1))
+                    using (Graphics g = Graphics.FromImage(bmp))
+                        Ui.Call(popup, "OnPaint", new PaintEventArgs(g, Rectangle.Empty));
+                });
+                Ui.WaitFor(() => rig.Terminal.Showing && port.IsOpen, "terminal reopened");
+                rig.Send("\x1b[2Jafter");
+                Ui.WaitFor(() => rig.Line(0) == "after", "text after the transfer");
             }
         }
 

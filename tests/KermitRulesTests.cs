@@ -94,6 +94,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ACancelAfterTheFileIsCompleteKeepsIt()
+        {
+            Start(1);
+            Feed('D', 2, "done");
+            Feed('Z', 3, "");
+            kermit.Abort();
+            Feed('B', 4, "");
+            Assert.Equal("E4", Reply());
+            Assert.Equal("done", File.ReadAllText(Path.Combine(folder, "a.txt")));
+        }
+
+        [Fact]
         public void DropsBadChecksAndRepeatedOrOutOfOrderPackets()
         {
             Start(1);

@@ -650,8 +650,10 @@ namespace JalmeTix
 					this.kersend('Y', null, 0);
 					this.processKermitPacket = new Delegate_ProcessKermitPacket(this.KermitPacketGetZAck);
 					this.ShowStatus("Transfer complete.");
-					// Only the stream is closed here; a following F opens a new file.
+					// The file is complete: its stream is closed and dropped, so a later abort at
+					// Close cannot delete it. A following F opens a new file.
 					this.fsKermitUpload.Close();
+					this.fsKermitUpload = null;
 					return;
 				}
 			}
@@ -662,7 +664,6 @@ namespace JalmeTix
 		private void KermitPacketGetZAck()
 		{
 			Debug.Print("after z got:" + (char)this.kermit.ptype);
-			this.kermit.retries++;
 			if (this.kermit.aseq == KerNextSeq())
 			{
 				if (this.kermit.ptype == 'F')

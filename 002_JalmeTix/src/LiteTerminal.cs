@@ -663,6 +663,8 @@ namespace JalmeTix
             {
                 g.DrawString(s, fontTerminal, normalBrush, p);
             }
+            selectedBrush.Dispose();
+            hoverBrush.Dispose();
         }
 
         private bool SetHotSpotFromTriggerText(string s, ref HotSpot[] lineHotSpot, ref int numLineHotspots,string[] triggerText)
@@ -1116,9 +1118,10 @@ namespace JalmeTix
             }
 
             //DrawTerminalBorder
-            Pen penBorder = new Pen(new SolidBrush(this.Focused ? Color.Black : TerminalBackColor()));
+            Pen penBorder = new Pen(this.Focused ? Color.Black : TerminalBackColor());
             for (int i = 0; i < BorderSize; i++)
                 bmpTerminalBufferGraphics.DrawRectangle(penBorder, i, i, dbpnlPlaceHolder.Width - 1 - 2 * i, dbpnlPlaceHolder.Height - 1 - 2 * i);
+            penBorder.Dispose();
 
             bmpTerminalBufferGraphics.Dispose();
 
@@ -1135,6 +1138,7 @@ namespace JalmeTix
             Rectangle r = new Rectangle(x, y - 1, w, h + 1);
             LinearGradientBrush b = new LinearGradientBrush(r, color1, color2, LinearGradientMode.ForwardDiagonal);
             g.FillRectangle(b, x, y, w, h);
+            b.Dispose();
         }
 
         private void DrawCursor(bool show)
@@ -1157,6 +1161,7 @@ namespace JalmeTix
                     // repainting the same rectangle in the background colour.
                     g.FillRectangle(b, x, y + 0.8F * TerminalCharHeight, 0.8F * TerminalCharWidth - 1, 0.2F * TerminalCharHeight  - 1);
                     g.Dispose();
+                    b.Dispose();
 
                 }
 
@@ -1295,7 +1300,7 @@ namespace JalmeTix
             ExtOldToNewMap[160] = 'á';
             ExtOldToNewMap[161] = 'í';
             ExtOldToNewMap[162] = 'ó';
-            ExtOldToNewMap[163] = 'û';
+            ExtOldToNewMap[163] = 'ú';
             ExtOldToNewMap[164] = 'ñ';
             ExtOldToNewMap[165] = 'Ñ';
 
@@ -1409,13 +1414,13 @@ namespace JalmeTix
             {
 
                 // Any paint after the close animation tears the status panel down. It then closes
-                // the session through Close and reopens the port.
+                // the session through Close and, once the port is closed, reopens it and shows
+                // the terminal again.
                 dbpnlKermitStatus.Visible = false;
                 fancyProgressBar1.Visible = false;
                 buttonCancel.Visible = false;
 
-                Close(delegate() { });
-                SafeOpen();//re-open terminal
+                Close(delegate() { Showing = !SafeOpen(); });//re-open terminal
             }
             else
             {
@@ -1483,7 +1488,7 @@ namespace JalmeTix
                 Brush b = System.Drawing.Brushes.Black;
  
 
-                Pen pen = new Pen(new SolidBrush(Color.Black));
+                Pen pen = Pens.Black;
                 g.DrawRectangle(pen, r.Left, r.Top, r.Width - 1, r.Height - 1);
 
                 g.DrawString(kermitStatus, fontKermitUpload, b, new Point(x, 0));
