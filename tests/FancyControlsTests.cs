@@ -134,12 +134,16 @@ namespace Tests
             {
                 FastGrid grid = new FastGrid();
                 grid.Size = new Size(300, 200);
-                grid.ColumnCount = 2;
+                grid.ColumnCount = 5;
                 grid.RowCount = 30;
                 for (int i = 0; i < 30; i++)
-                    grid.SetRow(new[] { "row" + i, "x" }, i);
+                    grid.SetRow(new[] { "row" + i, "x", "c2", "c3", "c4" }, i);
                 grid.TopRow = 25;
                 Paint(grid).Dispose();
+                // Two whole columns fit in 300 pixels, so the bar's last position shows columns 3 and 4.
+                HScrollBar bar = (HScrollBar)Ui.Field(grid, "hScrollBar1");
+                bar.Value = bar.Maximum - bar.LargeChange + 1;
+                Assert.Equal(3, (int)Ui.Field(grid, "leftColumn"));
                 string[][] data = (string[][])Ui.Field(grid, "data");
                 Assert.Equal("row29", data[29][0]);
                 grid.RowCount = 5;

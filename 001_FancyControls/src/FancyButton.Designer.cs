@@ -19,6 +19,8 @@ namespace FancyControls
             {
                 components.Dispose();
             }
+            if (disposing)
+                p.Dispose();
             base.Dispose(disposing);
         }
 

@@ -90,10 +90,11 @@ namespace FancyControls
                     LinearGradientMode.Vertical);
             // The gloss covers only the top half, inset by 2 pixels.
             g.FillRectangle(lgb, 2, 2, Width - 6, (Height / 2) - 3);
+            lgb.Dispose();
             g.DrawRectangle(p, 0, 0, Width - 3, Height - 3);
             int w = (int)MeasureStringWidthWithoutBias(g, BtnText, Font);
             int h = (int)g.MeasureString("A", Font).Height;
-            g.DrawString(BtnText, Font, Enabled ? new SolidBrush(Color.Black) : new SolidBrush(Color.Gray),
+            g.DrawString(BtnText, Font, Enabled ? Brushes.Black : Brushes.Gray,
                 new Point((Width - w)/2 -2, (Height - h) / 2));
         }
 

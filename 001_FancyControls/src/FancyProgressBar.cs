@@ -213,7 +213,7 @@ namespace FancyControls
             int width = Width;
             int height = Height;
             
-            Pen p = new Pen(new SolidBrush(Color.Black));
+            Pen p = Pens.Black;
             switch (viewMode)
             {
                 case ProgressBarViewMode.Normal:
@@ -229,19 +229,19 @@ namespace FancyControls
                         // inside the 1-pixel border.
                         int GreenSide = (int)((width - 2) * clipPercentProgress);
                         int GraySide = width - 2 - GreenSide;
-                        SolidBrush b = new SolidBrush(Color.White);
+                        Brush b = Brushes.White;
                         g.DrawRectangle(p, x, y, width - 1, height - 1);
                         int maxHeight = height - 2;
                         if (GreenSide > 0) DrawFilledRectangleMetalGradient(g, x + 1, y + 1, GreenSide, maxHeight, Color.Lime, Color.Green, 0.54F);
                         if (GraySide > 0) DrawFilledRectangleMetalGradient(g, x + 1 + GreenSide, y + 1, GraySide, maxHeight, Color.Gray, Color.Black, 0.54F);
                         // The text is drawn only if it fits within the bar.
-                        if (w < width) g.DrawString(TextToShow(), Font, new SolidBrush(Color.White), new Point(x + (width - w) / 2, (int)(y + (height - h - 0.9F) / 2)));
+                        if (w < width) g.DrawString(TextToShow(), Font, Brushes.White, new Point(x + (width - w) / 2, (int)(y + (height - h - 0.9F) / 2)));
                     }
                     break;
                 case ProgressBarViewMode.History:
-                    g.FillRectangle(new SolidBrush(Color.DeepPink), x, y, width, height);
+                    g.FillRectangle(Brushes.DeepPink, x, y, width, height);
                     g.DrawRectangle(p, x, y, width - 1, height - 1);
-                    g.DrawString(TextToShow(), Font, new SolidBrush(Color.White), new Point(0, 0));
+                    g.DrawString(TextToShow(), Font, Brushes.White, new Point(0, 0));
                     if (progressPointsIndex > 0)
                     {
                         double elapsedTime = (ProgressPoints[progressPointsIndex - 1].TimeStamp - ProgressPoints[0].TimeStamp).TotalSeconds;
@@ -268,6 +268,7 @@ namespace FancyControls
             Rectangle _x1y1x2y2 = new Rectangle(x, y - 1, w, h + 1);
             LinearGradientBrush b = new LinearGradientBrush(_x1y1x2y2, color1, color2, LinearGradientMode.Vertical);
             g.FillRectangle(b, x, y, w, h);
+            b.Dispose();
         }
         /// <summary>
         /// The top half fades from color1 toward the mix and the bottom half from the opposite mix

@@ -17,6 +17,8 @@ namespace FancyControls
             {
                 components.Dispose();
             }
+            if (disposing)
+                _font.Dispose();
             base.Dispose(disposing);
         }
 

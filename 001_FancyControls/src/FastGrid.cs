@@ -27,6 +27,7 @@ namespace FancyControls
             hScrollBar1.Minimum = 0;
             hScrollBar1.Maximum = 0;
             hScrollBar1.Value = 0;
+            hScrollBar1.ValueChanged += hScrollBar1_ValueChanged;
 
             data = new string[0][];
         }
@@ -36,6 +37,13 @@ namespace FancyControls
             // The scroll position maps one-to-one to the first displayed row. TopRow only repaints
             // when the value actually changes.
             TopRow = vScrollBar1.Value;
+        }
+
+        void hScrollBar1_ValueChanged(object sender, System.EventArgs e)
+        {
+            // The scroll position is the first displayed column.
+            leftColumn = hScrollBar1.Value;
+            Invalidate();
         }
 
         int _ColumnCount;
@@ -113,19 +121,22 @@ namespace FancyControls
             // since DrawRectangle covers width+1 pixels.
             r.Width -= vScrollBar1.Width+1;
             r.Height -= hScrollBar1.Height+1;
-            g.FillRectangle(new SolidBrush(Color.LightSteelBlue), r);
-            g.DrawRectangle(new Pen(Color.Black), r);
+            g.FillRectangle(Brushes.LightSteelBlue, r);
+            g.DrawRectangle(Pens.Black, r);
             //compute display rows needed
             int displayRow = r.Height / rowHeight;
             // For example, 20 rows fit, RowCount is 50 and TopRow is 40, so only 10 rows are drawn
             // and nothing past RowCount is read.
             int displayRowsNeeded = System.Math.Min(displayRow, _RowCount - topRow);
-            // Paging with the scroll bar moves by one screenful of rows.
+            // Paging with the scroll bar moves by one screenful of rows, or of whole columns, so
+            // the last position shows the last row and the last column.
             vScrollBar1.LargeChange = displayRow;
-            vScrollBar1.Maximum = _RowCount;
+            vScrollBar1.Maximum = System.Math.Max(0, _RowCount - 1);
+            hScrollBar1.LargeChange = r.Width / 100;
+            hScrollBar1.Maximum = System.Math.Max(0, _ColumnCount - 1);
             
             //draw text
-            SolidBrush textBrush = new SolidBrush(Color.Black);
+            Brush textBrush = Brushes.Black;
             for(int displayRowIndex = 0; displayRowIndex < displayRowsNeeded; displayRowIndex++)
             {
                 for(int leftcol = 0; leftcol < _ColumnCount; leftcol++)
