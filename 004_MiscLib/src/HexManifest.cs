@@ -29,6 +29,7 @@ namespace MiscLib
             inStream.Read(b1, 0, b1.Length);
             long pos = inStream.Position;
             byte[] b2 = hm.ComputeHash(inStream);
+            hm.Dispose();
 
             for (int i = 0; i < b1.Length; i++)
                 if (b2[i] != b1[i])
@@ -59,6 +60,8 @@ namespace MiscLib
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.DtdProcessing = DtdProcessing.Prohibit;
             settings.XmlResolver = null;
+            // The reader closes the file when it is disposed, also when the XML does not deserialize.
+            settings.CloseInput = true;
             using (XmlReader reader = XmlReader.Create(fs, settings))
             {
                 manifest = (Manifest)xs.Deserialize(reader);
@@ -84,10 +87,10 @@ namespace MiscLib
 
         public static byte[] GetFileHash(byte[] key, string fn)
         {
-            System.IO.FileStream fs = new System.IO.FileStream(fn, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-            byte[] ret = GetHash(key, fs);
-            fs.Close();
-            return ret;
+            using (System.IO.FileStream fs = new System.IO.FileStream(fn, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+            {
+                return GetHash(key, fs);
+            }
         }
         public static bool HashsMatch(byte[] hash1, byte[] hash2)
         {
