@@ -113,15 +113,15 @@ namespace MiscLib
                 string specialF = Environment.GetFolderPath(sf);
                 if ((specialF != null) && (specialF.Length > 0))
                 {
-                    if (path.StartsWith(specialF))
+                    if (path.StartsWith(specialF) && (path.Length == specialF.Length || path[specialF.Length] == '\\' || path[specialF.Length] == '/'))
                     {
                         string name = GetDisplayName(sf);
                         if (name != null)
                         {
                             // The display name replaces the matched prefix and the rest of the
                             // path is kept. The first special folder whose path is a prefix wins,
-                            // in enum order. The prefix test is case-sensitive and does not check
-                            // for a folder boundary.
+                            // in enum order. The prefix test is case-sensitive and ends at a folder
+                            // boundary, so a sibling such as Desktop2 is not taken for Desktop.
                             return name + path.Substring(specialF.Length);
                         }
                     }
