@@ -717,7 +717,8 @@ namespace JalmeTix
 			try
 			{
 				this.fsKermitUpload.Close();
-				// A partial file is deleted only when the abort flag is set.
+				// A partial file is deleted only when the abort flag is set. With no file of this
+				// transfer open, the stream is null: the call above throws and nothing is deleted.
 				if (this.kermit.abort)
 					File.Delete(this.fullfilename);
 			}
