@@ -19,7 +19,7 @@ deps:
 	apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel libgdiplus xvfb socat gkermit
 
 build: $(STUBS)
-	for p in 002_JalmeTix/JalmeTix.csproj examples/*/*.csproj; do dotnet build $$p || exit 1; done
+	for p in JalmeTix/JalmeTix.csproj examples/*/*.csproj; do dotnet build $$p || exit 1; done
 
 stubs/lib/libptyfix.so: stubs/ptyfix.c
 	mkdir -p stubs/lib && gcc -shared -fPIC -o $@ $< -ldl
@@ -30,6 +30,6 @@ stubs/lib/libshell32.so: stubs/shell32.c
 
 run: build
 	$(XVFB) (stubs/pty-pair.sh &); sleep 1; mkdir -p $(UPLOAD)
-	$(MONO_ENV) mono 002_JalmeTix/bin/Debug/net48/JalmeTix.exe /tmp/jalmetix-port 9600 $(UPLOAD)
+	$(MONO_ENV) mono JalmeTix/bin/Debug/net48/JalmeTix.exe /tmp/jalmetix-port 9600 $(UPLOAD)
 
 .PHONY: check deps build run
