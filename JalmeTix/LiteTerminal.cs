@@ -20,12 +20,12 @@ namespace JalmeTix
         int intTextFont;
 
         /// <summary>
-        /// Maximum number of characters in a line
+        /// Maximum number of lines
         /// </summary>
         private int MaxRows = 128;
 
         /// <summary>
-        /// Maximum number of lines   
+        /// Maximum number of characters in a line
         /// </summary>
         private int MaxColumns = 256;
 
@@ -75,13 +75,13 @@ namespace JalmeTix
         int TerminalCharHeight = 0;
         float TerminalCharWidth = 0;
 
-        long cnt = 0;
+        long redoBmpCount = 0;
 
         char[] ExtOldToNewMap;
         char[] ExtNewToOldMap;
 
         Color colorTerminal = Color.CornflowerBlue;
-        Color colorTerminalLineBackgound = Color.CornflowerBlue;
+        Color colorTerminalLineBackground = Color.CornflowerBlue;
 
         bool kermitTransferActive = false;
         string kermitStatus = "";
@@ -203,7 +203,7 @@ namespace JalmeTix
             serialPortHelper = new SerialPortHelper(spCommPort);
 
             colorTerminal = FancyControls.FancyUtils.ColorShift(Color.CornflowerBlue, 30);
-            colorTerminalLineBackgound = colorTerminal;
+            colorTerminalLineBackground = colorTerminal;
 
             hotSpots = new HotSpot[MaxRows];
             TerminalBuffer = new char[MaxRows * MaxColumns];
@@ -408,9 +408,7 @@ namespace JalmeTix
             {
                 dbpnlPlaceHolder.Invalidate();
                 // Only an exception counts as failure here; the return value of Open is not used.
-                if (serialPortHelper.Open())
-                {
-                }
+                serialPortHelper.Open();
                 return false;
             }
             catch 
@@ -501,12 +499,11 @@ namespace JalmeTix
             string s = TerminalLine(r);
             // The "." keeps trailing spaces in the measured width, so a line ending in blanks
             // still widens the panel.
-            float w = g.MeasureString(s + ".", fontTerminal).Width;
-            float w1 = g.MeasureString(".", fontTerminal).Width;
-            int iw = (int)w;
-            if (currentMaxTextPixelWidth < iw)
+            int textWidth = (int)g.MeasureString(s + ".", fontTerminal).Width;
+            float dotWidth = g.MeasureString(".", fontTerminal).Width;
+            if (currentMaxTextPixelWidth < textWidth)
             {
-                currentMaxTextPixelWidth = iw;
+                currentMaxTextPixelWidth = textWidth;
                 // Widening the panel throws away the bitmap and sets redraw. This row is left
                 // undrawn, and the next paint re-renders everything at the new width.
                 if (dbpnlPlaceHolder.Width < currentMaxTextPixelWidth)
@@ -635,7 +632,7 @@ namespace JalmeTix
                         // subtracting the width of "." alone counts the spaces and cancels the
                         // padding. The result is the pixel width of the first EndString
                         // characters.
-                        wordWidth = g.MeasureString(s.Substring(0, EndString) + ".", fontTerminal).Width - w1;
+                        wordWidth = g.MeasureString(s.Substring(0, EndString) + ".", fontTerminal).Width - dotWidth;
                         lineHotSpots[i].XLow = x + (int)prevWordWidth;
                         lineHotSpots[i].XHigh = x + (int)wordWidth;
                         lineHotSpots[i].YLow = y;
@@ -931,18 +928,18 @@ namespace JalmeTix
                 g.Dispose();
 
             //check for special values in current line
-            string s1 = TerminalLine(TerminalRow);
+            string cursorLine = TerminalLine(TerminalRow);
             HotSpotMode changedHotSpotMode = HotSpotMode.None;
 
-            int i0 = 0;
+            int length = 0;
             
             // The hot spot mode is decided only from the line holding the cursor, after the whole
             // batch is read. Press-any-key wins over menu, and menu wins over yes/no.
-            if(GetTriggerTextLoc(s1,textPressAnyKey,ref i0) != -1)
+            if(GetTriggerTextLoc(cursorLine,textPressAnyKey,ref length) != -1)
             {
                 changedHotSpotMode = HotSpotMode.PressAnyKey;
             }
-            else if (GetTriggerTextLoc(s1, textMenuTrigger, ref i0) != -1)
+            else if (GetTriggerTextLoc(cursorLine, textMenuTrigger, ref length) != -1)
             {
                 changedHotSpotMode = HotSpotMode.Menu;
             }
@@ -1036,7 +1033,7 @@ namespace JalmeTix
         private void RedoBmp()
         {
             SetAutoScroll();
-            cnt++;
+            redoBmpCount++;
             if (bmpTerminalBuffer != null)
             {
                 bmpTerminalBuffer.Dispose();
@@ -1427,25 +1424,22 @@ namespace JalmeTix
                 Graphics g = e.Graphics;
                 KermitUploadCharHeight = (int)(g.MeasureString("A\r\nA", fontKermitUpload).Height - g.MeasureString("A", fontKermitUpload).Height);
 
-
-
-                int w = (int)(g.MeasureString(kermitStatus, fontKermitUpload).Width);
                 // The panel width is clamped between 50 and the background image width, and kept 8
                 // px narrower than the terminal. For example, a terminal of 600 and an image of
                 // 804 give 592.
-                int x1 = Math.Max(50, Math.Min(dbpnlPlaceHolder.Width - 8, bmpStatusBackground.Width));
-                dbpnlKermitStatus.Width = x1;
-                int tt = Math.Max(0, (dbpnlPlaceHolder.Width - dbpnlKermitStatus.Width) / 2);
-                if (dbpnlKermitStatus.Left != tt)
+                int panelWidth = Math.Max(50, Math.Min(dbpnlPlaceHolder.Width - 8, bmpStatusBackground.Width));
+                dbpnlKermitStatus.Width = panelWidth;
+                int panelLeft = Math.Max(0, (dbpnlPlaceHolder.Width - dbpnlKermitStatus.Width) / 2);
+                if (dbpnlKermitStatus.Left != panelLeft)
                 {
                     dbpnlKermitStatus.Visible = false;
-                    dbpnlKermitStatus.Left = tt;
+                    dbpnlKermitStatus.Left = panelLeft;
                 }
-                int currX1 = dbpnlKermitStatus.Width;//changed by animation
+                int currentPanelWidth = dbpnlKermitStatus.Width;//changed by animation
 
-                if (popupTargetWidth != x1 || popupCurrentWidth != currX1)
+                if (popupTargetWidth != panelWidth || popupCurrentWidth != currentPanelWidth)
                 {
-                    popupTargetWidth = x1;
+                    popupTargetWidth = panelWidth;
                     if (!tmrKermitStatus.Enabled)
                     {
                         popUpMode = PopUpMode.Expand;
@@ -1457,7 +1451,7 @@ namespace JalmeTix
                 }
 
 
-                GraphicsPath v = new GraphicsPath();
+                GraphicsPath clipPath = new GraphicsPath();
 
                 Rectangle r = dbpnlKermitStatus.ClientRectangle;
                 // Inflating by a negative half-difference shrinks the clip region around the
@@ -1465,9 +1459,9 @@ namespace JalmeTix
                 // inflated by -271 per side.
                 r.Inflate((popupCurrentWidth - dbpnlKermitStatus.Width) / 2, (popupCurrentHeight - dbpnlKermitStatus.Height) / 2);
 
-                v.AddRectangle(r);
+                clipPath.AddRectangle(r);
 
-                dbpnlKermitStatus.Region = new Region(v);
+                dbpnlKermitStatus.Region = new Region(clipPath);
                 int x = 0;
                 int y = 0;
 
@@ -1485,13 +1479,11 @@ namespace JalmeTix
                 int shadowOffset = 2;
                 x += shadowOffset;
                 y += shadowOffset;
-                Brush b = System.Drawing.Brushes.Black;
- 
 
-                Pen pen = Pens.Black;
-                g.DrawRectangle(pen, r.Left, r.Top, r.Width - 1, r.Height - 1);
 
-                g.DrawString(kermitStatus, fontKermitUpload, b, new Point(x, 0));
+                g.DrawRectangle(Pens.Black, r.Left, r.Top, r.Width - 1, r.Height - 1);
+
+                g.DrawString(kermitStatus, fontKermitUpload, Brushes.Black, new Point(x, 0));
 
                 buttonCancel.Left = (dbpnlKermitStatus.Width - buttonCancel.Width) / 2;
 
@@ -1500,23 +1492,20 @@ namespace JalmeTix
                     // The bar is half the panel width less 5, centred horizontally. It sits 4.5
                     // status lines below the shadow offset. A 592-wide panel gives width 291 at x
                     // 150.
-                    int progWidth = (x1 - 10) / 2;
-                    int progHeigth = KermitUploadCharHeight;
+                    int progWidth = (panelWidth - 10) / 2;
+                    int progHeight = KermitUploadCharHeight;
 
-                    x = (x1 - progWidth) / 2;
+                    x = (panelWidth - progWidth) / 2;
                     y += (int)(1.5 * 3 * KermitUploadCharHeight);
                     fancyProgressBar1.Location = new Point(x, y);
                     fancyProgressBar1.Width = progWidth;
-                    fancyProgressBar1.Height = progHeigth;
+                    fancyProgressBar1.Height = progHeight;
 
                 }
                 else
                 {
                     fancyProgressBar1.Visible = false;
                 }
-
-                GraphicsUnit u = GraphicsUnit.Pixel;
-                RectangleF bounds = bmpStatusBackground.GetBounds(ref u);
 
                
                 dbpnlKermitStatus.Visible = true;
@@ -1580,9 +1569,7 @@ namespace JalmeTix
         {
             TimeSpan ts = DateTime.Now - kermitStatusMoveStartTime;
             float dt = (float)ts.TotalMilliseconds / popupRate;
-            int currTop;
             int currWidth;
-            int currHeight;
 
             switch (popUpMode)
             {
@@ -1603,8 +1590,7 @@ namespace JalmeTix
                        
                         // This interpolates linearly from above the terminal to the centred top.
                         // With start -200, end 30 and dt 0.5 the top is -85.
-                        currTop = (int)(remainder * kermitStatusTopStart + dt * kermitStatusTopEnd);
-                        popupCurrentTop = currTop;
+                        popupCurrentTop = (int)(remainder * kermitStatusTopStart + dt * kermitStatusTopEnd);
                     }
                     dbpnlKermitStatus.Top = popupCurrentTop;
                     break;
@@ -1641,15 +1627,12 @@ namespace JalmeTix
                         // When Close finishes, the whole control is hidden. The next tick (Reshow)
                         // shows it again and gives it focus.
                         Visible = false;
-
-                        popUpMode = PopUpMode.Reshow;
                         return;
                     }
                     else
                     {
                         // The height is kept at least 1 so the clip region is never empty.
-                        currHeight = Math.Max(1,(int)((1 - dt) * popupHeight));
-                        popupCurrentHeight = currHeight;
+                        popupCurrentHeight = Math.Max(1,(int)((1 - dt) * popupHeight));
 
                     }
                     break;
