@@ -140,13 +140,13 @@ namespace JalmeTix
 		/// </summary>
 		private Delegate_ProcessKermitPacket processKermitPacket;
 
-		private Kermit.Delegate_KermitOut  kermitOut;
+		private Delegate_KermitOut kermitOut;
 
 		public delegate DialogResult Delegate_ShowSettingsDialog();
 
-		private Kermit.Delegate_ShowSettingsDialog showSettingsDialog;
+		private Delegate_ShowSettingsDialog showSettingsDialog;
 
-		public Kermit(Kermit.Delegate_KermitOut callbackKermitOut, Kermit.Delegate_ShowSettingsDialog callbackShowSettingsDialog)
+		public Kermit(Delegate_KermitOut callbackKermitOut, Delegate_ShowSettingsDialog callbackShowSettingsDialog)
 		{
 			this.kermitOut = callbackKermitOut;
 			this.showSettingsDialog = callbackShowSettingsDialog;
@@ -376,8 +376,7 @@ namespace JalmeTix
 		{
 			// Folds bits 6..7 back into the low six. Example: 0x1C3 + 3 = 0x1C6; & 63 = 6; + 32 =
 			// 38.
-			byte b = (byte)(32 + (((bc + ((bc & 0xC0) >> 6))) & 63));
-			return b;
+			return (byte)(32 + ((bc + ((bc & 0xC0) >> 6)) & 63));
 		}
 
 		private byte calc_crc(ushort bc, int shifts)
@@ -691,7 +690,7 @@ namespace JalmeTix
 		{
 			this.kermit.retries++;
 			// retries above 8 means the ninth call without a reset.
-			bool bAbort = (((this.kermit.ptype == 'B' || this.kermit.ptype == 'E') || this.kermit.abort) || (this.kermit.retries > 8));
+			bool bAbort = this.kermit.ptype == 'B' || this.kermit.ptype == 'E' || this.kermit.abort || this.kermit.retries > 8;
 			if (bAbort)
 			{
 				this.KermitDone();
@@ -704,7 +703,7 @@ namespace JalmeTix
 			this.kermit.seq = this.kermit.aseq;
 			// Reply Y only when the remote side ended with B or E and nothing aborted locally;
 			// otherwise E.
-			this.kersend((!this.kermit.abort && ((this.kermit.ptype == 'B') || (this.kermit.ptype == 'E'))) ? 'Y' : 'E', null, 0);
+			this.kersend(!this.kermit.abort && (this.kermit.ptype == 'B' || this.kermit.ptype == 'E') ? 'Y' : 'E', null, 0);
 			this.Close();
 		}
 
@@ -763,7 +762,7 @@ namespace JalmeTix
 			this.kermit.SendBufIndex = 0;
 			byte b;
 			byte c;
-			byte ctl, e;
+			byte e;
 			int i, ctlcnt;
 
 			i = ctlcnt = 0;							/* We're going to scan, zero-off */
