@@ -20,7 +20,7 @@ namespace FancyControls
                 components.Dispose();
             }
             if (disposing)
-                p.Dispose();
+                borderPen.Dispose();
             base.Dispose(disposing);
         }
 

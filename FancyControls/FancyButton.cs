@@ -15,7 +15,7 @@ namespace FancyControls
         Color borderNormal;
         Color borderHover;
 
-        Pen p;
+        Pen borderPen;
         [DllImport("Gdi32.dll")]
         private static extern IntPtr CreateRoundRectRgn(int leftRect, int topRect, int rightRect, int bottomRect, int wEllipse, int hEllipse);
         [DllImport("Gdi32.dll")]
@@ -35,7 +35,7 @@ namespace FancyControls
             backgroundDown = FancyUtils.ColorShift(backgroundNormal, -30);
             borderNormal = backgroundHover;
             borderHover = backgroundNormal;
-            p = new Pen(borderNormal);
+            borderPen = new Pen(borderNormal);
 
             BtnText = "Text";
             NormalStyle();
@@ -58,7 +58,7 @@ namespace FancyControls
         protected void onMouseEnter()
         {
             //change border color
-            p.Color = borderHover;
+            borderPen.Color = borderHover;
 
             BackColor = backgroundHover;
             Invalidate();
@@ -70,7 +70,7 @@ namespace FancyControls
         }
         protected void NormalStyle()
         {
-            p.Color = borderNormal;
+            borderPen.Color = borderNormal;
             BackColor = backgroundNormal;
             Invalidate();
         }
@@ -91,7 +91,7 @@ namespace FancyControls
             // The gloss covers only the top half, inset by 2 pixels.
             g.FillRectangle(lgb, 2, 2, Width - 6, (Height / 2) - 3);
             lgb.Dispose();
-            g.DrawRectangle(p, 0, 0, Width - 3, Height - 3);
+            g.DrawRectangle(borderPen, 0, 0, Width - 3, Height - 3);
             int w = (int)MeasureStringWidthWithoutBias(g, BtnText, Font);
             int h = (int)g.MeasureString("A", Font).Height;
             g.DrawString(BtnText, Font, Enabled ? Brushes.Black : Brushes.Gray,

@@ -229,7 +229,6 @@ namespace FancyControls
                         // inside the 1-pixel border.
                         int GreenSide = (int)((width - 2) * clipPercentProgress);
                         int GraySide = width - 2 - GreenSide;
-                        Brush b = Brushes.White;
                         g.DrawRectangle(p, x, y, width - 1, height - 1);
                         int maxHeight = height - 2;
                         if (GreenSide > 0) DrawFilledRectangleMetalGradient(g, x + 1, y + 1, GreenSide, maxHeight, Color.Lime, Color.Green, 0.54F);
@@ -265,8 +264,8 @@ namespace FancyControls
         }
         private void DrawFilledRectangleGradient(Graphics g, int x, int y, int w, int h, Color color1, Color color2)
         {
-            Rectangle _x1y1x2y2 = new Rectangle(x, y - 1, w, h + 1);
-            LinearGradientBrush b = new LinearGradientBrush(_x1y1x2y2, color1, color2, LinearGradientMode.Vertical);
+            Rectangle r = new Rectangle(x, y - 1, w, h + 1);
+            LinearGradientBrush b = new LinearGradientBrush(r, color1, color2, LinearGradientMode.Vertical);
             g.FillRectangle(b, x, y, w, h);
             b.Dispose();
         }

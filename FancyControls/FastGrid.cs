@@ -124,13 +124,13 @@ namespace FancyControls
             g.FillRectangle(Brushes.LightSteelBlue, r);
             g.DrawRectangle(Pens.Black, r);
             //compute display rows needed
-            int displayRow = r.Height / rowHeight;
+            int displayRows = r.Height / rowHeight;
             // For example, 20 rows fit, RowCount is 50 and TopRow is 40, so only 10 rows are drawn
             // and nothing past RowCount is read.
-            int displayRowsNeeded = System.Math.Min(displayRow, _RowCount - topRow);
+            int displayRowsNeeded = System.Math.Min(displayRows, _RowCount - topRow);
             // Paging with the scroll bar moves by one screenful of rows, or of whole columns, so
             // the last position shows the last row and the last column.
-            vScrollBar1.LargeChange = displayRow;
+            vScrollBar1.LargeChange = displayRows;
             vScrollBar1.Maximum = System.Math.Max(0, _RowCount - 1);
             hScrollBar1.LargeChange = r.Width / 100;
             hScrollBar1.Maximum = System.Math.Max(0, _ColumnCount - 1);
@@ -139,11 +139,11 @@ namespace FancyControls
             Brush textBrush = Brushes.Black;
             for(int displayRowIndex = 0; displayRowIndex < displayRowsNeeded; displayRowIndex++)
             {
-                for(int leftcol = 0; leftcol < _ColumnCount; leftcol++)
+                for(int column = 0; column < _ColumnCount; column++)
                 {
                     // Columns are a fixed 100 pixels wide. Every painted row needs at least
                     // ColumnCount entries set.
-                    g.DrawString(data[topRow + displayRowIndex][leftcol], _font, textBrush, (leftcol - leftColumn) * 100, displayRowIndex * rowHeight);
+                    g.DrawString(data[topRow + displayRowIndex][column], _font, textBrush, (column - leftColumn) * 100, displayRowIndex * rowHeight);
                 }
             }
         }
