@@ -24,15 +24,15 @@ namespace MiscLib
         public static int VerifySecuredfile(byte[] key, System.IO.FileStream inStream)
         {
             System.Security.Cryptography.HMACSHA1 hm = new System.Security.Cryptography.HMACSHA1(key);
-            byte[] b1 = new byte[hm.HashSize / 8];
+            byte[] storedHash = new byte[hm.HashSize / 8];
 
-            inStream.Read(b1, 0, b1.Length);
+            inStream.Read(storedHash, 0, storedHash.Length);
             long pos = inStream.Position;
-            byte[] b2 = hm.ComputeHash(inStream);
+            byte[] computedHash = hm.ComputeHash(inStream);
             hm.Dispose();
 
-            for (int i = 0; i < b1.Length; i++)
-                if (b2[i] != b1[i])
+            for (int i = 0; i < storedHash.Length; i++)
+                if (computedHash[i] != storedHash[i])
                     return 1;
 
             inStream.Position = pos;

@@ -18,11 +18,9 @@ namespace MiscLib
 
         public int CompareTo(ManifestHexFileInfo rhs)
         {
-            int rhs_insttype;
-            int this_insttype;
-            this_insttype = MiscLib.Misc.intVal(InstType);
-            rhs_insttype = MiscLib.Misc.intVal(rhs.InstType);
-            int result = 0;
+            int this_insttype = Misc.intVal(InstType);
+            int rhs_insttype = Misc.intVal(rhs.InstType);
+            int result;
             if ((this_insttype == 0) || (rhs_insttype == 0))
             {
                 result = InstType.CompareTo(rhs.InstType);
@@ -54,7 +52,7 @@ namespace MiscLib
         {
             string tmp = Version == null ? "" : Version;
 
-            if (!(tmp.Length != 3 || tmp.IndexOf(".") != -1))
+            if (tmp.Length == 3 && tmp.IndexOf(".") == -1)
                 tmp = tmp.Substring(0, 1) + "." + tmp.Substring(1, 2);
             return tmp;
         }

@@ -110,10 +110,10 @@ namespace MiscLib
 
             foreach (Environment.SpecialFolder sf in Enum.GetValues(typeof(Environment.SpecialFolder)))
             {
-                string specialF = Environment.GetFolderPath(sf);
-                if ((specialF != null) && (specialF.Length > 0))
+                string specialFolderPath = Environment.GetFolderPath(sf);
+                if ((specialFolderPath != null) && (specialFolderPath.Length > 0))
                 {
-                    if (path.StartsWith(specialF) && (path.Length == specialF.Length || path[specialF.Length] == '\\' || path[specialF.Length] == '/'))
+                    if (path.StartsWith(specialFolderPath) && (path.Length == specialFolderPath.Length || path[specialFolderPath.Length] == '\\' || path[specialFolderPath.Length] == '/'))
                     {
                         string name = GetDisplayName(sf);
                         if (name != null)
@@ -122,7 +122,7 @@ namespace MiscLib
                             // path is kept. The first special folder whose path is a prefix wins,
                             // in enum order. The prefix test is case-sensitive and ends at a folder
                             // boundary, so a sibling such as Desktop2 is not taken for Desktop.
-                            return name + path.Substring(specialF.Length);
+                            return name + path.Substring(specialFolderPath.Length);
                         }
                     }
                 }
@@ -137,7 +137,7 @@ namespace MiscLib
 
             try
             {
-                HResult hr = SHGetFolderLocation(IntPtr.Zero, (int)specialFolder, IntPtr.Zero, (int)0, out pidl);
+                HResult hr = SHGetFolderLocation(IntPtr.Zero, (int)specialFolder, IntPtr.Zero, 0, out pidl);
 
                 if (hr.IsFailure)
                     return (null);
