@@ -123,7 +123,7 @@ namespace FancyControls
             r.Height -= hScrollBar1.Height+1;
             g.FillRectangle(Brushes.LightSteelBlue, r);
             g.DrawRectangle(Pens.Black, r);
-            //compute display rows needed
+            //compute the display rows that fit
             int displayRows = r.Height / rowHeight;
             // For example, 20 rows fit, RowCount is 50 and TopRow is 40, so only 10 rows are drawn
             // and nothing past RowCount is read.

@@ -1480,7 +1480,6 @@ namespace JalmeTix
                 x += shadowOffset;
                 y += shadowOffset;
 
-
                 g.DrawRectangle(Pens.Black, r.Left, r.Top, r.Width - 1, r.Height - 1);
 
                 g.DrawString(kermitStatus, fontKermitUpload, Brushes.Black, new Point(x, 0));
